@@ -546,37 +546,32 @@ namespace CALRERA.WindowFramework{
                 Title = "Window Options",
                 Items = new System.Collections.Generic.List<ContextMenuItem>(){
                     new ContextMenuItem(
-                        name: "Fullscreen",
+                        label: "Fullscreen",
                         action: () => SetFullScreenMode(true),
-                        condition: () => !Fullscreen,
-                        isHidden: () => !AllowFullscreen || Locked
+                        isVisible: () => !Fullscreen && AllowFullscreen && !Locked
                     ),
                     new ContextMenuItem(
-                        name: "Restore",
+                        label: "Restore",
                         action: () => SetFullScreenMode(false),
-                        condition: () => Fullscreen,
-                        isHidden: () => !AllowFullscreen || LockedFullscreen || Locked
+                        isVisible: () => Fullscreen && AllowFullscreen && !LockedFullscreen && !Locked
                     ),
                     new ContextMenuItem(
-                        name: "Lock",
+                        label: "Lock",
                         action: () => LockWindow(),
-                        condition: () => !Locked,
-                        isHidden: () => !AllowLock
+                        isVisible: () => !Locked && AllowLock
 
                     ),
                     new ContextMenuItem(
-                        name: "Unlock",
+                        label: "Unlock",
                         action: () => LockWindow(),
-                        condition: () => Locked,
-                        isHidden: () => !AllowLock
+                        isVisible: () => Locked && AllowLock
 
                     ),
                     new ContextMenuItem(),
                     new ContextMenuItem(
-                        name: "Close",
+                        label: "Close",
                         action: () => CloseWindow(),
-                        condition: () => true,
-                        isHidden: () => !AllowClose ||!Application.isPlaying
+                        isVisible: () => AllowClose && Application.isPlaying
                     ),
                 },
             };

@@ -16,8 +16,8 @@ namespace CALRERA.WindowFramework
         public void Show(Vector2 mousePosition, ContextMenuConfig config, VisualElement target, Action onClose, bool selfAdd = true)
         {
             // Falls back to the window frame's parent as the overlay; a target outside any
-            // WindowFrame would make this throw even when the controller exists.
-            var overlay = target.GetFirstOfType<WindowFrame>().parent;
+            // WindowFrame has none, and then needs the controller's root.
+            var overlay = target.GetFirstOfType<WindowFrame>()?.parent;
             
             if (WindowFrameController.Instance)
             {

@@ -258,7 +258,7 @@ namespace CALRERA.WindowFramework
                 {
                     // The FadeIn type fades only on show, so here the tooltip is hidden without a
                     // fade.
-                    if (_tooltipFadeType == TooltipFadeType.NoFade || _tooltipFadeType == TooltipFadeType.FadeIn)
+                    if (_tooltipFadeType == TooltipFadeType.None || _tooltipFadeType == TooltipFadeType.FadeIn)
                     {
                         style.visibility = Visibility.Hidden;
                         style.opacity = 0;

@@ -50,12 +50,12 @@ namespace CALRERA.WindowFramework.Manipulators
         {
             if (CanStartManipulation(evt))
             {
-                // The shared tooltip exists only when a controller instance is present, so it is
-                // closed at once before the menu appears over it.
+                // The shared tooltip exists only when a controller instance is present and tooltips
+                // are enabled, so it is closed at once before the menu appears over it.
                 if (WindowFrameController.Instance)
                 {
                     var windowFrameTooltip = WindowFrameController.WindowFrameTooltip;
-                    windowFrameTooltip.CloseNow();
+                    windowFrameTooltip?.CloseNow();
                 }
 
                 evt.StopPropagation();

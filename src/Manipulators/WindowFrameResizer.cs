@@ -45,7 +45,7 @@ namespace CALRERA.WindowFramework.Manipulators
                 if (WindowFrameController.Instance)
                 {
                     var windowFrameTooltip = WindowFrameController.WindowFrameTooltip;
-                    windowFrameTooltip.CloseNow();
+                    windowFrameTooltip?.CloseNow();
                 }
                 // Without an enclosing window, the parent of the element actually clicked is
                 // resized.
