@@ -30,6 +30,7 @@ namespace UnityEngine
         private static SynchronizationContext previousContext;
         private static TimeSpan lastFrame;
         private static volatile bool inputEnded;
+        private static (VisualElement element, int button, long time, int count) lastClick;
 
         internal static long Now => clock.ElapsedMilliseconds;
 
@@ -48,13 +49,12 @@ namespace UnityEngine
             }) { IsBackground = true }.Start();
             Begin();
             Frame();
-            while (!quit)
+            while (playing)
             {
                 if (lines.TryDequeue(out var line)) Run(line);
-                else if (inputEnded && lines.IsEmpty) break;
+                else if (inputEnded && lines.IsEmpty) End();
                 else Frame();
             }
-            End();
         }
 
         /// <summary>Starts play: Awake then OnEnable for every component of the scene.</summary>
@@ -92,18 +92,18 @@ namespace UnityEngine
         public static void Run(string command)
         {
             command = command.Trim();
-            if (command.Length == 0 || command.StartsWith('#')) return;
+            if (command.Length == 0 || command.StartsWith('#') || !playing) return;
             try
             {
                 var args = Tokens(command);
                 switch (args[0])
                 {
-                    case "click": Click(Find(args[1]), 0, 1); break;
-                    case "rclick": Click(Find(args[1]), 1, 1); break;
+                    case "click": Click(Find(args[1]), 0); break;
+                    case "rclick": Click(Find(args[1]), 1); break;
                     case "dblclick":
                         var target = Find(args[1]);
-                        Click(target, 0, 1);
-                        Click(target, 0, 2);
+                        Click(target, 0);
+                        Click(target, 0);
                         break;
                     case "drag": Drag(Find(args[1]), Number(args[2]), Number(args[3])); break;
                     case "hover":
@@ -133,7 +133,7 @@ namespace UnityEngine
                         break;
                     case "wait":
                         var until = Now + (long)Number(args[1]);
-                        do Frame(); while (Now < until && !quit);
+                        do Frame(); while (Now < until && playing);
                         break;
                     case "screen":
                         var (width, height) = ((int)Number(args[1]), (int)Number(args[2]));
@@ -222,6 +222,7 @@ namespace UnityEngine
                 obj.destroyed = true;
             }
             destroyQueue.Clear();
+            if (quit) End();
             var rest = TimeSpan.FromMilliseconds(16) - (clock.Elapsed - begun);
             if (rest > TimeSpan.Zero) Thread.Sleep(rest);
         }
@@ -310,14 +311,20 @@ namespace UnityEngine
                 EventBase.Dispatch(receiver, new T { position = at, button = button, pressedButtons = pressed });
         }
 
-        private static void Click(VisualElement target, int button, int clicks) => Frame(() => Input(target, (element, at) =>
+        /// <summary>A click on the same element with the same button within half a second counts on.</summary>
+        private static void Click(VisualElement target, int button)
         {
-            Pointer<PointerDownEvent>(element, at, button, 1 << button);
-            Mouse<MouseDownEvent>(element, at, button, clicks);
-            Pointer<PointerUpEvent>(element, at, button, 0);
-            Mouse<MouseUpEvent>(element, at, button, clicks);
-            Pointer<ClickEvent>(element, at, button, 0, false);
-        }));
+            var clicks = lastClick.element == target && lastClick.button == button && Now - lastClick.time <= 500 ? lastClick.count + 1 : 1;
+            lastClick = (target, button, Now, clicks);
+            Frame(() => Input(target, (element, at) =>
+            {
+                Pointer<PointerDownEvent>(element, at, button, 1 << button);
+                Mouse<MouseDownEvent>(element, at, button, clicks);
+                Pointer<PointerUpEvent>(element, at, button, 0);
+                Mouse<MouseUpEvent>(element, at, button, clicks);
+                Pointer<ClickEvent>(element, at, button, 0, false);
+            }));
+        }
 
         /// <summary>Left press, moves by dx,dy in four steps, one a frame, then the release.</summary>
         private static void Drag(VisualElement target, float dx, float dy)
