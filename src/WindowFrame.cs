@@ -103,10 +103,10 @@ namespace CALRERA.WindowFramework{
                 get => _lockedFullScreen;
                 set
                 {
-                    _lockedFullScreen = value;
                     // The full-screen flag is set first so that SetFullScreenMode, reached through
                     // Fullscreen, is not blocked by LockedFullscreen.
                     if (value) Fullscreen = true;
+                    _lockedFullScreen = value;
                 }
             }
             [UxmlAttribute]
