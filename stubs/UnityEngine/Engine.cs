@@ -110,7 +110,7 @@ namespace UnityEngine
     }
 
     public enum TextAnchor { MiddleLeft }
-    public enum FontStyle { Normal, Bold }
+    public enum FontStyle { Bold }
 
     [AttributeUsage(AttributeTargets.All)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using CALRERA.WindowFramework;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -18,6 +19,12 @@ namespace WindowFramework.Tests
         private readonly TextWriter console = Console.Out;
         protected readonly StringWriter Log = new();
         protected readonly string DataFolder = Directory.CreateTempSubdirectory("wf-").FullName;
+
+        /// <summary>
+        /// The test runner holds pool threads and play blocks one more, so the pool gets room for the timers
+        /// that wake the awaits in WindowFrame.WaitForIdle.
+        /// </summary>
+        static DemoPlay() => ThreadPool.SetMinThreads(16, 16);
 
         protected DemoPlay()
         {

@@ -9,11 +9,11 @@ namespace UnityEngine.UIElements
     public enum Position { Relative, Absolute }
     public enum FlexDirection { Column, Row }
     public enum Justify { FlexStart, Center, FlexEnd, SpaceBetween, SpaceEvenly }
-    public enum Align { FlexStart, Center, FlexEnd }
-    public enum Wrap { NoWrap, Wrap }
-    public enum Overflow { Visible, Hidden }
+    public enum Align { Center, FlexEnd }
+    public enum Wrap { Wrap }
+    public enum Overflow { Hidden }
     public enum WhiteSpace { Normal, PreWrap }
-    public enum TextOverflow { Clip, Ellipsis }
+    public enum TextOverflow { Ellipsis }
     public enum ScrollerVisibility { Auto, AlwaysVisible, Hidden }
 
     public struct Length

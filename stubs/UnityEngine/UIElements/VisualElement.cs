@@ -7,7 +7,7 @@ using System.Linq;
 namespace UnityEngine.UIElements
 {
     public enum PickingMode { Position, Ignore }
-    public enum UsageHints { None, DynamicTransform }
+    public enum UsageHints { DynamicTransform }
     public enum TrickleDown { NoTrickleDown, TrickleDown }
 
     [AttributeUsage(AttributeTargets.Class)] public class UxmlElementAttribute : Attribute { }
