@@ -356,7 +356,7 @@ namespace UnityEngine
         }
 
         /// <summary>Every displayed element, one a line, indented two spaces a level.</summary>
-        public static string Tree()
+        private static string Tree()
         {
             var text = new StringBuilder();
             foreach (var panel in panels) Print(panel.visualTree, 0, text);

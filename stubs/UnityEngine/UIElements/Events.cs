@@ -57,7 +57,6 @@ namespace UnityEngine.UIElements
 
     public interface IMouseEvent
     {
-        Vector2 mousePosition { get; }
         int button { get; }
         int clickCount { get; }
     }
