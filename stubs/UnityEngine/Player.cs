@@ -95,7 +95,7 @@ namespace UnityEngine
             if (command.Length == 0 || command.StartsWith('#') || !playing) return;
             try
             {
-                var args = Tokens(command);
+                var args = Split(command, ' ').Where(arg => arg.Length > 0).ToList();
                 switch (args[0])
                 {
                     case "click": Click(Find(args[1]), 0); break;
@@ -229,23 +229,6 @@ namespace UnityEngine
 
         private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
 
-        /// <summary>Splits on spaces outside double quotes.</summary>
-        private static List<string> Tokens(string line)
-        {
-            var tokens = new List<string> { "" };
-            var quoted = false;
-            foreach (var c in line)
-            {
-                if (c == '"') quoted = !quoted;
-                if (c == ' ' && !quoted)
-                {
-                    if (tokens[^1].Length > 0) tokens.Add("");
-                }
-                else tokens[^1] += c;
-            }
-            return tokens;
-        }
-
         /// <summary>
         /// A name, a type's name or a quoted text; A/B is B inside A; #N picks the Nth match in tree order,
         /// else the last displayed match is taken.
@@ -267,6 +250,7 @@ namespace UnityEngine
             return found ?? throw new ArgumentException("no element matches " + target);
         }
 
+        /// <summary>Splits on the separator outside double quotes.</summary>
         private static List<string> Split(string text, char separator)
         {
             var parts = new List<string> { "" };

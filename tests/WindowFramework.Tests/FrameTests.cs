@@ -12,6 +12,8 @@ namespace WindowFramework.Tests
     /// <summary>The window frame's jobs, seen through the demo.</summary>
     public class FrameTests : DemoPlay
     {
+        private const string ExampleKey = "CALRERA.WindowFramework.Demo.CustomWindowWithMemory|CustomWindowWithMemory|CustomWindowWithMemory";
+
         private static StyleSheet Theme(int index) => Controller.themeData.Themes[index].styleSheet;
 
         [Fact]
@@ -205,10 +207,9 @@ namespace WindowFramework.Tests
         public void Memory_SavesOnRestAndLock_WritesAtEnd_ReopensWhereItWas()
         {
             Start("click \"Open Example Window\"", "wait 60", "drag CustomWindowWithMemory/windowFrameHeader 300 200", "wait 1300");
-            var key = "CALRERA.WindowFramework.Demo.CustomWindowWithMemory|CustomWindowWithMemory|CustomWindowWithMemory";
-            Assert.Equal(new Vector2(300, 200), Controller.GetWindowData(key).location);
+            Assert.Equal(new Vector2(300, 200), Controller.GetWindowData(ExampleKey).location);
             Run("click CustomWindowWithMemory/windowFrameOptionsMenu", "click \"Lock\"", "wait 30");
-            Assert.True(Controller.GetWindowData(key).locked);
+            Assert.True(Controller.GetWindowData(ExampleKey).locked);
             Player.End();
             Assert.Contains("\"windowId\": \"CustomWindowWithMemory\"", File.ReadAllText(DataFile));
 
@@ -232,21 +233,20 @@ namespace WindowFramework.Tests
         {
             Start("click \"Open Example Window\"", "wait 60");
             var window = Find<CustomWindowWithMemory>();
-            var key = "CALRERA.WindowFramework.Demo.CustomWindowWithMemory|CustomWindowWithMemory|CustomWindowWithMemory";
             window.Hide();
             Run("wait 40");
             Assert.Equal(DisplayStyle.None, window.style.display.value);
-            Assert.False(Controller.GetWindowData(key).wasOpen);
+            Assert.False(Controller.GetWindowData(ExampleKey).wasOpen);
             window.Show();
             Run("wait 40");
-            Assert.True(Controller.GetWindowData(key).wasOpen);
+            Assert.True(Controller.GetWindowData(ExampleKey).wasOpen);
 
             window.Locked = true;
             window.CloseWindow();
             Assert.NotNull(window.panel);
             window.CloseWindow(true);
             Assert.Null(window.panel);
-            Assert.False(Controller.GetWindowData(key).wasOpen);
+            Assert.False(Controller.GetWindowData(ExampleKey).wasOpen);
         }
     }
 }

@@ -153,7 +153,7 @@ namespace UnityEngine.UIElements
         /// <summary>Makes and binds one row per entry.</summary>
         public void Rebuild()
         {
-            children.ToList().ForEach(RemoveChild);
+            Clear();
             for (var i = 0; i < (itemsSource?.Count ?? 0); i++)
             {
                 var row = makeItem();
