@@ -315,6 +315,10 @@ namespace CALRERA.WindowFramework{
                     if (_footerToolbar != null)
                     {
                         _footerToolbarArea.Add(value);
+                        if (WindowFrameController.Instance)
+                        {
+                            WindowFrameController.ApplyTooltips(_footerToolbarArea);
+                        }
                     }
                 }
             }  // Footer toolbar area (inserted as preset uxml, written code, or defined by a layout class)
@@ -629,7 +633,8 @@ namespace CALRERA.WindowFramework{
                     await Task.Delay(100);
                 }
                 _waitingForIdle = false;
-                SaveWindowData();
+                // A window closed during the wait has left its panel and is not saved as open again.
+                if (panel != null) SaveWindowData();
             }
             catch (Exception ex)
             {

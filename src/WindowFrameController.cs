@@ -208,6 +208,9 @@ namespace CALRERA.WindowFramework
                 // Dropping the reference is what keeps Update from bringing a disabled tooltip to
                 // the front.
                 if (value == false) _windowFrameTooltip = null;
+                // Switching on applies the tooltips that were skipped while off; before Awake sets
+                // the root there is nothing to apply them to.
+                else if (RootElement != null) ApplyTooltips();
             }
         }
 
@@ -320,7 +323,8 @@ namespace CALRERA.WindowFramework
         {
             if (!Instance) return;
 
-            if (!Instance.tooltipsEnabled) return;
+            // Read through the property, so the manipulators get the tooltip it finds again.
+            if (!Instance.TooltipsActive) return;
 
             // Only elements with a non-empty tooltip string get a manipulator.
             var ves = root.Query<VisualElement>().Build().ToList().Where(

@@ -27,7 +27,7 @@ namespace CALRERA.WindowFramework.Demo
         {
             if (Keyboard.current.escapeKey.wasPressedThisFrame)
             {
-                WindowFrameController.AddElement(new EscapeMenuWindow());
+                WindowFrameController.AddElement(new EscapeMenuWindow { AllowMultipleInstances = false });
             }
         }
 

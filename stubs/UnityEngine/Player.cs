@@ -306,7 +306,7 @@ namespace UnityEngine
                 Mouse<MouseDownEvent>(element, at, button, clicks);
                 Pointer<PointerUpEvent>(element, at, button, 0);
                 Mouse<MouseUpEvent>(element, at, button, clicks);
-                Pointer<ClickEvent>(element, at, button, 0, false);
+                if (button == 0) Pointer<ClickEvent>(element, at, button, 0, false);
             }));
         }
 

@@ -21,6 +21,7 @@ namespace WindowFramework.Tests
             var window = Find<CustomWindowWithMemory>();
             Assert.Equal("UXML Label text", window.Q<Label>("uxmlLabel").text);
             Assert.Equal(new[] { "Lock", "Close", "Settings" }, MenuItems());
+            Assert.IsType<WindowFrameContextMenu>(Root.Children().Last());
 
             Run("rclick CustomWindowWithMemory/VisualElement#7");
             Assert.Equal("Pickaxe", Find<Label>("ContextMenuTitleLabel").text);
@@ -73,6 +74,7 @@ namespace WindowFramework.Tests
 
             Run("click \"Context Menus\"", "rclick RightClickIcon", "click \"Equip Pickaxe\"", "rclick RightClickIcon");
             Assert.Null(Find<VisualElement>("WelcomePage"));
+            Assert.Equal(new Vector2(64, 64), Find<VisualElement>("RightClickIcon").worldBound.size);
             Assert.Contains("Equip Pickaxe Clicked", Log.ToString());
             var items = Find<WindowFrameContextMenu>().Query("ContextMenuItem").ToList();
             Assert.True(items[0].ClassListContains("context-menu__item-disabled"));
@@ -86,7 +88,7 @@ namespace WindowFramework.Tests
         [Fact]
         public void EscapeMenu_OpensFullScreen_ClosesOpensSettingsAndQuits()
         {
-            Start("key escape", "wait 60");
+            Start("key escape", "wait 60", "key escape", "wait 60");
             Assert.Equal(new Rect(0, 0, 1920, 1080), Find<EscapeMenuWindow>().worldBound);
             Run("click \"Close Window / Resume\"");
             Assert.Null(Find<EscapeMenuWindow>());

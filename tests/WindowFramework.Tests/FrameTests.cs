@@ -159,6 +159,9 @@ namespace WindowFramework.Tests
 
             Run("leave Slot#11", "wait 120");
             Assert.Equal(Visibility.Hidden, tooltip.resolvedStyle.visibility);
+
+            Run("click \"Open Settings Window\"", "wait 60", "hover \"Clear Prefs\"", "wait 150");
+            Assert.Equal("Clear all saved preferences and reset to defaults.", tooltip.Q<Label>().text);
         }
 
         [Fact]
@@ -171,6 +174,10 @@ namespace WindowFramework.Tests
             Assert.Equal((1.5f, 0.25f, TooltipFadeType.FadeOut, 2f, 3f, 1f), (Controller.TooltipShowDelay, Controller.TooltipFadeDelay,
                 Controller.TooltipFadeType, Controller.TooltipFadeTime, Controller.ContextMenuFadeDelay, Controller.ContextMenuFadeTime));
 
+            Controller.TooltipShowDelay = 0.02f;
+            Run("click Slot#12", "wait 60", "click \"Context Menus\"", "set TooltipsEnabledToggle true", "hover RightClickIcon", "wait 100", "set TooltipsEnabledToggle false");
+            Assert.Equal("A trusty pickaxe, right-click for its menu", Find<WindowFrameTooltip>().Q<Label>().text);
+
             Run("click \"Reset Settings\"");
             Assert.True(Controller.TooltipsActive);
             Assert.Equal((2f, 0.75f, TooltipFadeType.FadeInAndOut, 0.5f, 0.75f, 0.5f), (Controller.TooltipShowDelay, Controller.TooltipFadeDelay,
@@ -180,10 +187,11 @@ namespace WindowFramework.Tests
             Assert.Single(Root.Query<WindowFrameSettingsView>().ToList());
 
             Controller.AddOrUpdateWindowData("key", new WindowFrameData());
-            Run("click \"Clear Prefs\"", "wait 30");
+            Run("drag CustomWindowWithMemory/windowFrameHeader 10 10", "click \"Clear Prefs\"", "wait 1300");
             Assert.Null(Find<CustomWindowWithMemory>());
             Assert.Null(Find<WindowFrameSettingsView>());
             Assert.Null(Controller.GetWindowData("key"));
+            Assert.Null(Controller.GetWindowData(ExampleKey));
         }
 
         [Fact]

@@ -166,7 +166,8 @@ namespace UnityEngine.UIElements
 
     public class StyleSheet : Object { }
 
-    /// <summary>Reads its UXML file: each tag makes the element type of its name.</summary>
+    /// <summary>Reads its UXML file: each tag makes the element type of its name; of an inline style, the
+    /// width and height in pixels.</summary>
     public class VisualTreeAsset : Object
     {
         internal string file;
@@ -189,6 +190,10 @@ namespace UnityEngine.UIElements
             if (element is TextElement textElement) textElement.text = (string)xml.Attribute("text");
             foreach (var className in ((string)xml.Attribute("class") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries))
                 element.AddToClassList(className);
+            var inline = ((string)xml.Attribute("style") ?? "").Split(';').Select(rule => rule.Split(':', 2)).Where(pair => pair.Length == 2)
+                .ToDictionary(pair => pair[0].Trim(), pair => pair[1].Trim().Replace("px", ""));
+            if (inline.TryGetValue("width", out var width)) element.style.width = float.Parse(width, CultureInfo.InvariantCulture);
+            if (inline.TryGetValue("height", out var height)) element.style.height = float.Parse(height, CultureInfo.InvariantCulture);
             foreach (var child in xml.Elements()) element.Add(Build(child));
             return element;
         }
