@@ -159,7 +159,7 @@ namespace CALRERA.WindowFramework{
                             styleSheets.Clear();
                             UpdateTheme(_styleSheet, null);
                         }
-                        Console.WriteLine("Error loading style sheet: " + e);
+                        Debug.LogError("Error loading style sheet: " + e);
                     }
                 }
             }
@@ -851,8 +851,8 @@ namespace CALRERA.WindowFramework{
             if (value)
             {
                 // Stores the current inline values so restore can bring them back. A window that
-                // was never given inline lengths, or was sized by percentage, reads back as the
-                // raw number stored there.
+                // was never given inline lengths reads back as zero, and one sized by percentage as
+                // the raw number stored there.
                 _origWidth = style.width.value.value;
                 _origHeight = style.height.value.value;
                 _origX = style.left.value.value;
@@ -876,8 +876,11 @@ namespace CALRERA.WindowFramework{
                 AllowMove = _origAllowMove;
                 style.left = _origX;
                 style.top = _origY;
-                style.width = _origWidth;
-                style.height = _origHeight;
+                // A window that went full screen before it had a size of its own takes its default
+                // size and its start position.
+                style.width = _origWidth > 0 ? _origWidth : DefaultWidth;
+                style.height = _origHeight > 0 ? _origHeight : DefaultHeight;
+                if (_origWidth <= 0) SetOpeningPosition();
             }
         }
 
@@ -987,8 +990,10 @@ namespace CALRERA.WindowFramework{
         {
             // Callbacks are removed before the window leaves the hierarchy, because
             // UnregisterCallbacks reads panel, which becomes null once the element is detached.
+            // The detach callback goes with them, so the removal is announced here.
             UnregisterCallbacks();
             RemoveFromHierarchy();
+            OnWindowFrameRemoved?.Invoke(this);
             // Saved after removal with isOpen false, so wasOpen is recorded as false whatever the
             // visible flag says.
             SaveWindowData(false);

@@ -13,6 +13,7 @@ namespace CALRERA.WindowFramework
         private float _fadeTime;
         private float _delay;
         private IVisualElementScheduledItem _task;
+        private Action _onClose;
         public void Show(Vector2 mousePosition, ContextMenuConfig config, VisualElement target, Action onClose, bool selfAdd = true)
         {
             // Falls back to the window frame's parent as the overlay; a target outside any
@@ -45,6 +46,8 @@ namespace CALRERA.WindowFramework
 
             style.position = Position.Absolute;
             style.flexGrow = 0;
+            // Told once of the close, however the menu closes.
+            _onClose = onClose;
 
             // Create context menu container
             var menu = new VisualElement();
@@ -95,7 +98,6 @@ namespace CALRERA.WindowFramework
                 {
                     item.Action?.Invoke();
                     RemoveNow();
-                    onClose?.Invoke();
                 }));
             }
 
@@ -137,9 +139,10 @@ namespace CALRERA.WindowFramework
 
                 // Clamps are applied left then right, and top then bottom, so a menu larger than
                 // the parent ends up aligned to the right or bottom edge.
-                if (targetX + this.worldBound.width > parent.worldBound.xMax)
+                // The padding set above is not laid out yet, so it is added to the measured size.
+                if (targetX + this.worldBound.width + offsetX > parent.worldBound.xMax)
                 {
-                    targetX = parent.worldBound.xMax - this.worldBound.width;
+                    targetX = parent.worldBound.xMax - this.worldBound.width - offsetX;
                 }
 
                 if (targetY < parent.worldBound.yMin)
@@ -147,9 +150,9 @@ namespace CALRERA.WindowFramework
                     targetY = parent.worldBound.yMin;
                 }
 
-                if (targetY + this.worldBound.height > parent.worldBound.yMax)
+                if (targetY + this.worldBound.height + offsetY > parent.worldBound.yMax)
                 {
-                    targetY = parent.worldBound.yMax - this.worldBound.height;
+                    targetY = parent.worldBound.yMax - this.worldBound.height - offsetY;
                 }
 
                 if (Application.isPlaying)
@@ -163,7 +166,7 @@ namespace CALRERA.WindowFramework
                     // and the clamped values are not used.
                     var windowFrame = target.GetFirstOfType<WindowFrame>();
                     style.left = target.worldBound.xMin - windowFrame.parent.worldBound.x;
-                    style.top = windowFrame.worldBound.yMin - windowFrame.parent.worldBound.y;
+                    style.top = target.worldBound.yMin - windowFrame.parent.worldBound.y;
                 }
             }, TrickleDown.TrickleDown);
         }
@@ -271,12 +274,15 @@ namespace CALRERA.WindowFramework
             UnregisterCallback<NavigationCancelEvent>(evt => { });
             UnregisterCallback<PointerDownEvent>(evt => { });
             RemoveFromHierarchy();
-            // Clears the active window only in play mode, where a controller instance is expected
-            // to exist.
-            if (Application.isPlaying)
+            // Clears the active window only in play mode, and only when a controller instance
+            // exists.
+            if (Application.isPlaying && WindowFrameController.Instance)
             {
                 WindowFrameController.Instance.SetActiveWindow(null);
             }
+            var onClose = _onClose;
+            _onClose = null;
+            onClose?.Invoke();
         }
     }
 }

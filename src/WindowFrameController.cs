@@ -75,7 +75,7 @@ namespace CALRERA.WindowFramework
         #endregion
 
         #region Members
-        public int ActiveThemeIndex => themeData.ActiveThemeIndex;
+        public int ActiveThemeIndex => themeData ? themeData.ActiveThemeIndex : 0;
         
         /// <summary>
         /// The getter truncates the float, so a fade delay of 0.75 reads back as 0.
@@ -689,10 +689,12 @@ namespace CALRERA.WindowFramework
 
         /// <summary>
         /// The theme is applied immediately, not only on the next change. Without theme data,
-        /// ActiveThemeIndex and HandleThemeChanged both dereference themeData.
+        /// the default sheet is applied to the windows. A duplicate, which destroys itself in
+        /// Awake, subscribes to nothing.
         /// </summary>
         private void OnEnable()
         {
+            if (Instance != this) return;
 
             // Subscribe to global theme changes
             if (themeData)
@@ -752,10 +754,12 @@ namespace CALRERA.WindowFramework
         }
         /// <summary>
         /// Also unsubscribes here because OnDisable may not pair with every OnEnable when the
-        /// object is destroyed. The last step releases the singleton only if this object holds it.
+        /// object is destroyed. A duplicate leaves the themes and the saved data to the instance.
+        /// The last step releases the singleton only if this object holds it.
         /// </summary>
         private void OnDestroy()
         {
+            if (Instance != this) return;
             if(themeData && themeData.playerThemesEnabled) themeData.CleanPlayerThemes();
 
             if (themeData)
@@ -810,7 +814,7 @@ namespace CALRERA.WindowFramework
             // Add the new global stylesheet
             var styleSheetsToApply = BuildSheetList();
 
-            switch (themeData.ThemeApplyMethod)
+            switch (themeData ? themeData.ThemeApplyMethod : ThemeApplyMethods.WindowsFramesOnly)
             {
                 case ThemeApplyMethods.ParentPanel:
                 {

@@ -144,9 +144,9 @@ namespace CALRERA.WindowFramework.Demo
                         new ContextMenuItem("Crush can on forehead", () => Debug.Log("Ouch, now you have a can sized ring on your forehead"), () => true)
                     }
                 };
-                // Both icons open their menu with the right mouse button, including the one named
-                // LeftClickIcon.
-                iconSquare.AddManipulator(new ContextMenuActivator(config, (int)MouseButton.RightMouse, MouseButton.RightMouse));
+                // LeftClickIcon opens its menu with the left mouse button, RightClickIcon with the
+                // right.
+                iconSquare.AddManipulator(new ContextMenuActivator(config, (int)MouseButton.RightMouse, MouseButton.LeftMouse));
             }
 
             if (this.Q<VisualElement>("RightClickIcon") != null) {
@@ -200,6 +200,9 @@ namespace CALRERA.WindowFramework.Demo
                 var label = new Label();
                 label.AddToClassList("help-menu-item--label");
                 entry.Add(label);
+                // Each row gets its one click handler here; it loads the page of the index that
+                // bindItem last gave the row.
+                entry.AddManipulator(new Clickable(() => LoadPage((int)entry.userData)));
 
                 return entry;
             };
@@ -209,15 +212,13 @@ namespace CALRERA.WindowFramework.Demo
                 VisualElement visualElement = element;
                 var label = visualElement.Q<Label>();
                 DemoPages page = _demoPageData.pages[index];
-                // A row without a Label keeps its text unset and gets no click handler.
+                // bindItem runs every time a row is rebound, so a recycled row only takes its new
+                // index, and its click loads the page for that index.
+                visualElement.userData = index;
+                // A row without a Label keeps its text unset.
                 if (label != null)
                 {
                     label.text = page.menuText;
-
-                    // bindItem runs every time a row is rebound, including on each Rebuild
-                    // triggered by LoadPage. The index is captured per binding, so a recycled row
-                    // loads the page for the index it was last bound to.
-                    visualElement.AddManipulator(new Clickable(() => LoadPage(index)));
                 }
             };
 

@@ -42,6 +42,8 @@ namespace CALRERA.WindowFramework.Experimental {
 
         private void OnMouseUp(MouseUpEvent evt)
         {
+            // A release that no press on the icon began is not a drop.
+            if (!isMoving) return;
             var hasHit = false;
             var finalPosition = new Vector2();
 

@@ -67,14 +67,14 @@ namespace CALRERA.WindowFramework.FormElements {
             Add(root);
 
             // Themes changed elsewhere update the cached index and redraw the list, keeping this
-            // form in sync with the controller.
-            if (WindowFrameController.Instance)
+            // form in sync with the controller, when it has theme data.
+            if (WindowFrameController.Instance && WindowFrameController.Instance.themeData)
                 WindowFrameController.Instance.themeData.OnThemeChanged += (index, stylesheet) => {
                     _activeThemeIndex = index;
                     RebuildThemeList();
                 };
             // Stored theme data is loaded only when none is available; when the PlayerPrefs key
-            // exists, the stored active index is then applied.
+            // leads to theme data, its stored active index is then applied.
             if (ThemeData == null && LoadThemeData()) ActiveThemeIndex = ThemeData.ActiveThemeIndex;
         }
 
@@ -153,8 +153,9 @@ namespace CALRERA.WindowFramework.FormElements {
             // Resources.Load unchanged.
             if (PlayerPrefs.GetString("WindowFrameworkThemeManager") is { } themeManagerPath && !string.IsNullOrEmpty(themeManagerPath)) {
                 ThemeData = Resources.Load<WindowFrameThemeData>(themeManagerPath);
-                // True is returned even when Resources.Load finds nothing at the stored path.
-                return true;
+                // False when no theme data came of it, as when Resources.Load finds nothing at the
+                // stored path.
+                return ThemeData != null;
             }
 
             return false;

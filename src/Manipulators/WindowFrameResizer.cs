@@ -47,10 +47,7 @@ namespace CALRERA.WindowFramework.Manipulators
                     var windowFrameTooltip = WindowFrameController.WindowFrameTooltip;
                     windowFrameTooltip?.CloseNow();
                 }
-                // Without an enclosing window, the parent of the element actually clicked is
-                // resized.
-                var _ownerHandle = (VisualElement)e.target;
-
+                // Without an enclosing window, the handle's parent is resized.
                 VisualElement _targetWindow = target.GetFirstOfType<WindowFrame>();
 
 
@@ -60,7 +57,7 @@ namespace CALRERA.WindowFramework.Manipulators
                 }
 
                 if(_targetWindow == null)
-                    _targetWindow = _ownerHandle.parent;
+                    _targetWindow = target.parent;
 
                 if(_targetWindow == null)
                     return;
@@ -87,8 +84,7 @@ namespace CALRERA.WindowFramework.Manipulators
 
             VisualElement _targetWindow = target.GetFirstOfType<WindowFrame>();
 
-            // Move falls back to the target's parent while down uses the clicked element's parent;
-            // both match only when the handle itself is clicked.
+            // Move falls back to the target's parent, as down does.
             if(_targetWindow == null)
                 _targetWindow = target.parent;
             

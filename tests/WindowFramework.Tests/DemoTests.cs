@@ -81,7 +81,7 @@ namespace WindowFramework.Tests
             Assert.True(items[0].Q("ContextMenuItemCheckedBox").visible);
             Assert.False(items[1].Q("ContextMenuItemCheckedBox").visible);
 
-            Run("rclick LeftClickIcon");
+            Run("click LeftClickIcon");
             Assert.Equal(new[] { "Drink Beer", "Crush can on forehead" }, MenuItems());
         }
 

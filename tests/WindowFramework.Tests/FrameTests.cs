@@ -98,6 +98,10 @@ namespace WindowFramework.Tests
             Run("click WindowFrameSettingsView/windowFrameOptionsMenu", "click \"Restore\"", "wait 60");
             Assert.Equal(new Rect(710, 195, 700, 790), window.worldBound);
             Assert.False(window.Fullscreen);
+
+            var early = Open(new WindowFrame { name = "Early", StartPosition = WindowFramePosition.Center, Fullscreen = true });
+            Run("dblclick Early/windowFrameHeader", "wait 60");
+            Assert.Equal(new Rect(810, 390, 300, 300), early.worldBound);
         }
 
         [Fact]
@@ -252,8 +256,13 @@ namespace WindowFramework.Tests
             window.Locked = true;
             window.CloseWindow();
             Assert.NotNull(window.panel);
+            WindowFrame removed = null;
+            Action<WindowFrame> onRemoved = w => removed = w;
+            WindowFrame.OnWindowFrameRemoved += onRemoved;
             window.CloseWindow(true);
+            WindowFrame.OnWindowFrameRemoved -= onRemoved;
             Assert.Null(window.panel);
+            Assert.Same(window, removed);
             Assert.False(Controller.GetWindowData(ExampleKey).wasOpen);
         }
     }

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using CALRERA.WindowFramework;
 using CALRERA.WindowFramework.Demo;
+using CALRERA.WindowFramework.Manipulators;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
@@ -29,7 +30,7 @@ namespace WindowFramework.Tests
                 }
             };
             var element = new VisualElement { name = "Thing", style = { height = 20 } };
-            element.AddManipulator(new CALRERA.WindowFramework.Manipulators.ContextMenuActivator(config));
+            element.AddManipulator(new ContextMenuActivator(config));
             Root.Add(element);
             Run("wait 20", "rclick Thing");
 
@@ -45,6 +46,78 @@ namespace WindowFramework.Tests
             config.Items.Clear();
             Run("rclick Thing");
             Assert.NotNull(Find<Label>("ContextMenuNoOptionsLabel"));
+        }
+
+        [Fact]
+        public void ContextMenu_TellsTheCallerOnceOfEachClose_APick_ADisabledItem_OrTheFade()
+        {
+            Start();
+            Controller.ContextMenuFadeDelay = 0.05f;
+            Controller.ContextMenuFadeTime = 0.05f;
+            var config = new ContextMenuConfig { Items = { new ContextMenuItem("Pick", null), new ContextMenuItem("Disabled", null, () => true, () => true) } };
+            var element = new VisualElement { name = "Thing", style = { height = 20 } };
+            Root.Add(element);
+            var closes = 0;
+
+            void Show(string then)
+            {
+                new WindowFrameContextMenu().Show(default, config, element, () => closes++);
+                Run("wait 20", then, "wait 250");
+            }
+
+            Show("click \"Pick\"");
+            Show("click \"Disabled\"");
+            Show("leave WindowFrameContextMenu");
+            Assert.Equal(3, closes);
+            Assert.Null(Find<WindowFrameContextMenu>());
+        }
+
+        [Fact]
+        public void ContextMenu_WithoutAController_OpensOverItsWindowsParent_AndAPickClosesIt()
+        {
+            var root = new GameObject("Bare").AddComponent<UIDocument>().rootVisualElement;
+            Player.Begin();
+            var used = false;
+            var icon = new VisualElement { name = "Icon", style = { height = 20 } };
+            icon.AddManipulator(new ContextMenuActivator(new ContextMenuConfig { Items = { new ContextMenuItem("Use", () => used = true) } }));
+            var window = new WindowFrame();
+            window.Add(icon);
+            root.Add(window);
+            Run("wait 60", "rclick Icon", "click \"Use\"");
+            Assert.True(used);
+            Assert.Null(root.Q<WindowFrameContextMenu>());
+            Assert.DoesNotContain("Error", Log.ToString());
+        }
+
+        [Fact]
+        public void WithoutThemeData_TheDefaultSheetIsApplied_AndTheSettingsWindowShowsAHint()
+        {
+            File.WriteAllText(Path.Combine(DataFolder, "PlayerPrefs.json"), "{\"WindowFrameworkThemeManager\":\"Themes/Missing\"}");
+            var scene = new GameObject("Bare");
+            scene.AddComponent<UIDocument>();
+            var sheet = Resources.Load<StyleSheet>("WindowFramework/Themes/DarkTheme/DarkTheme");
+            scene.AddComponent<WindowFrameController>().DefaultStylesheet = sheet;
+            Player.Begin();
+            Controller.OpenSettingsWindow();
+            Run("wait 60");
+            Assert.True(Find<WindowFrameSettingsView>().styleSheets.Contains(sheet));
+            Assert.Contains("No Theme data selected, please use assign one in the Theme Manager", Root.Query<Label>().ToList().Select(l => l.text));
+            Assert.DoesNotContain("Error", Log.ToString());
+        }
+
+        [Fact]
+        public void ADuplicateController_DestroysItself_AndLeavesTheSavedDataAlone()
+        {
+            const string saved = "{\"TooltipShowDelay\":1.25}";
+            File.WriteAllText(DataFile, saved);
+            Start();
+            var copy = new GameObject("Copy");
+            copy.AddComponent<UIDocument>();
+            var duplicate = copy.AddComponent<WindowFrameController>();
+            Run("wait 30");
+            Assert.False(duplicate);
+            Assert.Equal(saved, File.ReadAllText(DataFile));
+            Assert.DoesNotContain("Error", Log.ToString());
         }
 
         [Fact]
